@@ -356,7 +356,7 @@ public class DriveSafe : Script
 
     private void ShowNotification(string message)
     {
-        Screen.ShowSubtitle(message, 2500);
+        GTA.UI.Screen.ShowSubtitle(message, 2500);
     }
 
     private void SlowDownInTraffic(Vehicle vehicle)
