@@ -6,6 +6,7 @@ using LemonUI;
 using LemonUI.Menus;
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 
 public class DriveSafe : Script
@@ -117,9 +118,9 @@ public class DriveSafe : Script
         }
         else
         {
-            // The default file is written but not read back on this run. Its bindings only apply
-            // on the next load.
+            // The default file is read back once written, so its bindings apply at once.
             CreateDefaultIniFile();
+            if (File.Exists(iniFilePath)) LoadKeyBindings();
         }
     }
 
@@ -238,6 +239,8 @@ public class DriveSafe : Script
 
     private void UpdateTurnSignals()
     {
+        // A turn is measured from the heading the car had when a signal was last switched.
+        initialHeading = GTA.Game.Player.Character.CurrentVehicle?.Heading ?? initialHeading;
         if (leftSignalOn)
         {
             // The native's index 1 lights the left indicator and 0 lights the right one. Both
@@ -315,9 +318,6 @@ public class DriveSafe : Script
         // Handle the wrap-around from 359 to 0 degrees
         if (headingChange > 30 && headingChange < 330)
         {
-            // initialHeading is only reset here, so the first check compares against 0 until some
-            // turn has been seen. Any heading between 30 and 330 then counts as a completed turn
-            // at once.
             initialHeading = currentHeading;  // Update the initial heading for the next turn
             return true;
         }
@@ -368,8 +368,8 @@ public class DriveSafe : Script
         vehicle.Model.GetDimensions(out Vector3 minimumDimensions, out Vector3 maximumDimensions);
         float vehicleWidth = (maximumDimensions.X - minimumDimensions.X) / 2; // Calculate half of the vehicle's width
 
-        // Get all nearby vehicles within the specified range
-        foreach (var nearbyVehicle in World.GetNearbyVehicles(vehicle.Position, forwardDistanceRange))
+        // Get all nearby vehicles within the specified range, nearest first
+        foreach (var nearbyVehicle in World.GetNearbyVehicles(vehicle.Position, forwardDistanceRange).OrderBy(v => (v.Position - vehicle.Position).Length()))
         {
             if (nearbyVehicle != vehicle) // Make sure not to compare the vehicle to itself
             {
@@ -378,11 +378,8 @@ public class DriveSafe : Script
 
                 // Check if the nearby vehicle is primarily in front, within the calculated lateral offset
                 float forwardDotProduct = Vector3.Dot(directionToNearbyVehicle.Normalized, forwardVector.Normalized);
-                // With a unit direction, the cross product length is the sine of the angle off the
-                // forward axis, a value from 0 to 1, yet it is compared to half the model width in
-                // metres. For a 2 m wide car the limit is 1, so this check passes for any
-                // direction.
-                float lateralDistance = Vector3.Cross(forwardVector, directionToNearbyVehicle.Normalized).Length();
+                // With a unit forward vector, the cross product length is the sideways distance in metres.
+                float lateralDistance = Vector3.Cross(forwardVector, directionToNearbyVehicle).Length();
 
                 // Check if the nearby vehicle is close in front and within the lateral boundaries
                 if (forwardDotProduct > 0.95f && distanceToNearbyVehicle < forwardDistanceRange && lateralDistance <= vehicleWidth)
@@ -405,8 +402,6 @@ public class DriveSafe : Script
                     {
                         vehicle.Speed = Math.Min(vehicle.Speed, maxSpeedKmH * KmHToMS * SafeSpeedFactor);  // Slow down towards the half max speed
                     }
-                    // Only the first match in enumeration order is acted on. That need not be the
-                    // closest vehicle ahead.
                     break;  // Break after adjusting based on the nearest vehicle in front
                 }
             }
