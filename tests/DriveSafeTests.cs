@@ -88,4 +88,83 @@ public class DriveSafeTests : IDisposable
         Assert.StartsWith("Car: 30 km/h", LastLine(StartAllOn("speed 40", "car 14 30", "tick")));
         Assert.StartsWith("Car: 25 km/h", LastLine(StartAllOn("speed 40", "car 12 60", "car 6 25", "tick")));
     }
+
+    [Fact]
+    public void BindingsComeFromTheIniFileSkippingBadLines()
+    {
+        Directory.CreateDirectory("scripts");
+        File.WriteAllLines("scripts/DriveSafe.ini", new[] { "ToggleMenuKey=M", "IncreaseSpeedKey D3", "DecreaseSpeedKey=D1=D2", "LeftSignalKey=Nothing" });
+        string output = Start("X", "tick", "D3", "D1", "D2", "D4");
+        Assert.Contains("INI file loaded successfully", output);
+        Assert.DoesNotContain("Select an option", output);
+        Assert.DoesNotContain("Max Speed", output);
+        Assert.DoesNotContain("indicator on", output);
+        Assert.Contains("Select an option", Drive("M", "tick"));
+    }
+
+    [Fact]
+    public void MenuShowsHidesAndTogglesBothSettingsWhileDriveSafeIsOff()
+    {
+        Assert.Contains("DriveSafe / Select an option: [Toggle DriveSafe]  Toggle Safe Speed", Start("X", "tick"));
+        Assert.DoesNotContain("Select an option", Drive("X", "tick"));
+        Assert.Contains("DriveSafe: Enabled", Drive("X", "Return", "tick"));
+        Assert.Contains("DriveSafe: Disabled", Drive("Return", "tick"));
+        Assert.Contains("Safe Speed: Enabled", Drive("Down", "Return", "tick"));
+        Assert.Contains("Safe Speed: Disabled", Drive("Return", "tick"));
+    }
+
+    [Fact]
+    public void MaxSpeedKeysStepByFiveWithinTheBounds()
+    {
+        string output = Start("D3", "D1");
+        Assert.Contains("Max Speed Increased: 105 km/h", output);
+        Assert.Contains("Max Speed Decreased: 100 km/h", output);
+        output = Drive(Enumerable.Repeat("D3", 31).ToArray());
+        Assert.Contains("Increased: 250 km/h", output);
+        Assert.DoesNotContain("255 km/h", output);
+        output = Drive(Enumerable.Repeat("D1", 50).ToArray());
+        Assert.Contains("Decreased: 20 km/h", output);
+        Assert.DoesNotContain("Decreased: 15 km/h", output);
+        output = Drive(new[] { "X", "Down", "Return", "tick" }.Concat(Enumerable.Repeat("D3", 20)).ToArray());
+        Assert.Contains("Increased: 100 km/h", output);
+        Assert.DoesNotContain("105 km/h", output);
+    }
+
+    [Fact]
+    public void SignalKeysLightOneSideAndHazardsBoth()
+    {
+        Assert.EndsWith("left indicator on, right indicator off", LastLine(Start("D4")));
+        Assert.EndsWith("left indicator off, right indicator on", LastLine(Drive("D5")));
+        Assert.EndsWith("left indicator off, right indicator off", LastLine(Drive("D5")));
+        Assert.EndsWith("left indicator off, right indicator off", LastLine(Drive("D4", "D4")));
+        Assert.EndsWith("left indicator on, right indicator on", LastLine(Drive("D2")));
+        Assert.EndsWith("left indicator off, right indicator off", LastLine(Drive("D2")));
+    }
+
+    [Fact]
+    public void LimiterBringsTheCarDownToTheMaxSpeedOnlyWhileDriveSafeIsOnAndTheCarDriven()
+    {
+        Assert.StartsWith("Car: 120 km/h", LastLine(Start("speed 120", "tick")));
+        Assert.StartsWith("Car: 95 km/h", LastLine(Start("X", "Return", "tick", "D1", "speed 120", "tick")));
+        Assert.StartsWith("Car: 120 km/h", LastLine(Start("X", "Return", "tick", "walk", "speed 120", "tick")));
+    }
+
+    [Fact]
+    public void SafeSpeedMatchesAFastLeadCarAndElseHoldsHalfTheMaxSpeed()
+    {
+        Assert.StartsWith("Car: 70 km/h", LastLine(StartAllOn("speed 60", "car 10 70", "tick")));
+        Assert.StartsWith("Car: 50 km/h", LastLine(StartAllOn("speed 80", "car 10 30", "tick")));
+        Assert.StartsWith("Car: 80 km/h", LastLine(StartAllOn("speed 80", "car 16 30", "tick")));
+    }
+
+    [Fact]
+    public void DebugLogRecordsKeyPressesAndToggles()
+    {
+        StartAllOn("D3");
+        string log = File.ReadAllText("scripts/DriveSafe_Debug.log");
+        Assert.Contains("Key Pressed: D3", log);
+        Assert.Contains("Menu Toggled: True", log);
+        Assert.Contains("DriveSafe: Enabled", log);
+        Assert.Contains("Safe Speed: Enabled", log);
+    }
 }
