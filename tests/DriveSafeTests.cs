@@ -78,7 +78,7 @@ public class DriveSafeTests : IDisposable
         StartAllOn("heading 90", "D4");
         Assert.Contains("left indicator on", LastLine(Drive("tick", "heading 115", "tick")));
         Assert.Contains("left indicator off", LastLine(Drive("heading 125", "tick")));
-        Drive("walk", "D4", "tick");
+        Drive("walk", "D4", "tick");  // on foot a signal key throws nothing
     }
 
     [Fact]
