@@ -278,8 +278,8 @@ public class DriveSafe : Script
         // Check if the vehicle is turning
         if (vehicle.IsOnAllWheels)
         {
-            // HasTurned ignores its direction flag, so a turn either way clears whichever signal
-            // is on. With hazards on, only the left flag is cleared, leaving the right side lit.
+            // A signal is cleared by a turn its own way. With hazards on, only the side of the
+            // turn is cleared, leaving the other side lit.
             if (leftSignalOn && HasTurned(vehicle, true))
             {
                 leftSignalOn = false;  // Turn off left signal after completing the turn
@@ -314,9 +314,11 @@ public class DriveSafe : Script
         // Heading is in degrees from 0 to 360. A change from 350 to 10 gives 340, which lands
         // outside the 30 to 330 window and so counts as no turn.
         float headingChange = Math.Abs(currentHeading - initialHeading);
+        // Heading grows counter-clockwise, so a left turn raises it, modulo 360.
+        bool turnedLeft = (currentHeading - initialHeading + 360) % 360 < 180;
 
         // Handle the wrap-around from 359 to 0 degrees
-        if (headingChange > 30 && headingChange < 330)
+        if (headingChange > 30 && headingChange < 330 && turnedLeft == isLeftTurn)
         {
             initialHeading = currentHeading;  // Update the initial heading for the next turn
             return true;
@@ -390,13 +392,11 @@ public class DriveSafe : Script
                     // converted from m/s to km/h with the same 3.5999713 factor used just above.
                     if (vehicle.Speed * 3.5999713f >= 20 && vehicle.Speed * 3.5999713f <= 45 && leadVehicleSpeedKmH >= 20 && leadVehicleSpeedKmH <= 45)
                     {
-                        vehicle.Speed = nearbyVehicle.Speed; // Match the speed of the lead vehicle
+                        vehicle.Speed = Math.Min(vehicle.Speed, nearbyVehicle.Speed); // Match the speed of the lead vehicle, never speeding up
                     }
                     else if (leadVehicleSpeedKmH > maxSpeedKmH / 2)
                     {
-                        // A lead vehicle faster than half the cap sets the player's speed to match
-                        // it, even when that is higher than the player's current speed.
-                        vehicle.Speed = nearbyVehicle.Speed; // Match speed if the lead vehicle is faster than half the max speed
+                        vehicle.Speed = Math.Min(vehicle.Speed, nearbyVehicle.Speed); // Match speed if the lead vehicle is faster than half the max speed, never speeding up
                     }
                     else
                     {

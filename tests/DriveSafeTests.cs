@@ -150,9 +150,11 @@ public class DriveSafeTests : IDisposable
     }
 
     [Fact]
-    public void SafeSpeedMatchesAFastLeadCarAndElseHoldsHalfTheMaxSpeed()
+    public void SafeSpeedMatchesAFastLeadCarAndElseHoldsHalfTheMaxSpeedButNeverSpeedsUp()
     {
-        Assert.StartsWith("Car: 70 km/h", LastLine(StartAllOn("speed 60", "car 10 70", "tick")));
+        Assert.StartsWith("Car: 70 km/h", LastLine(StartAllOn("speed 90", "car 10 70", "tick")));
+        Assert.StartsWith("Car: 60 km/h", LastLine(StartAllOn("speed 60", "car 10 70", "tick")));
+        Assert.StartsWith("Car: 25 km/h", LastLine(StartAllOn("speed 25", "car 10 40", "tick")));
         Assert.StartsWith("Car: 50 km/h", LastLine(StartAllOn("speed 80", "car 10 30", "tick")));
         Assert.StartsWith("Car: 80 km/h", LastLine(StartAllOn("speed 80", "car 16 30", "tick")));
     }
