@@ -387,10 +387,10 @@ public class DriveSafe : Script
                 if (forwardDotProduct > 0.95f && distanceToNearbyVehicle < forwardDistanceRange && lateralDistance <= vehicleWidth)
                 {
                     // Match the speed of the lead vehicle if both are within the 20-45 km/h range
-                    float leadVehicleSpeedKmH = nearbyVehicle.Speed * 3.5999713f;
+                    float leadVehicleSpeedKmH = nearbyVehicle.Speed * (1 / KmHToMS);
                     // The range check uses the player's speed and the lead vehicle's speed, both
-                    // converted from m/s to km/h with the same 3.5999713 factor used just above.
-                    if (vehicle.Speed * 3.5999713f >= 20 && vehicle.Speed * 3.5999713f <= 45 && leadVehicleSpeedKmH >= 20 && leadVehicleSpeedKmH <= 45)
+                    // converted from m/s to km/h with the same factor used just above.
+                    if (vehicle.Speed * (1 / KmHToMS) >= 20 && vehicle.Speed * (1 / KmHToMS) <= 45 && leadVehicleSpeedKmH >= 20 && leadVehicleSpeedKmH <= 45)
                     {
                         vehicle.Speed = Math.Min(vehicle.Speed, nearbyVehicle.Speed); // Match the speed of the lead vehicle, never speeding up
                     }
